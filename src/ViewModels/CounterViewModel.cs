@@ -1,0 +1,22 @@
+using System;
+
+namespace DordeRo.ViewModels
+{
+    public class CounterViewModel : IEquatable<CounterViewModel>
+    {
+        public CounterViewModel(uint counter)
+        {
+            Counter = counter;
+        }
+
+        public uint Counter { get; }
+
+        /// <summary>
+        /// Equal when Counter matches, since counters are rebuilt as new instances for each date.
+        /// </summary>
+        public bool Equals(CounterViewModel other)
+        {
+            return other.Counter == Counter;
+        }
+    }
+}
