@@ -107,13 +107,13 @@ namespace DordeRo.MultiExport
 		public DateTime SelectedDate
 		{
 			get => _SelectedDate;
-			set => SetProperty(ref _SelectedDate, value, CoerceSelectedDate);
+			set => SetProperty(ref _SelectedDate, value, onChanged: CoerceSelectedDate);
 		}
 
 		public bool? SelectAll
 		{
 			get => _SelectAll;
-			set => SetProperty(ref _SelectAll, value, CoerceSelectAll);
+			set => SetProperty(ref _SelectAll, value, onChanged: CoerceSelectAll);
 		}
 
 		public Translation Translation => Translation.Instance;

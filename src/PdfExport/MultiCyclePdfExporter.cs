@@ -254,7 +254,7 @@ namespace DordeRo.PdfExport
                     // Disposes the graphics of the previous page before moving to the next one.
                     gfx?.Dispose();
                     page = document.AddPage();
-                    page.Size = PageSize.A4;
+                    page.Size = PdfSharp.PageSize.A4;
                     gfx = XGraphics.FromPdfPage(page);
                     top = XUnit.Zero;
                     DrawIxdalinSupergraphic();

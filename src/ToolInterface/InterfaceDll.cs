@@ -217,7 +217,7 @@ namespace DordeRo.ToolInterface
                 // The pause happens before the status check, so a failed call still waits
                 // WAIT_AFTER_EACH_CALL ms while holding the lock.
                 await Task.Delay(WAIT_AFTER_EACH_CALL);
-                if (ignoreError == false && status != E_DLL_STATUS.NoError)
+                if (ignoreError == false && status != E_DLL_STATUS.DLL_OK)
                     throw new InterfaceDllException(status, methodName);
             }
         }

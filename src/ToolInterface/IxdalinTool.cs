@@ -30,7 +30,7 @@ namespace DordeRo.ToolInterface
             // The loop runs for the life of the process. Any exception other than
             // InterfaceDllException is passed to the crash handler instead of being lost in a
             // discarded task.
-            _ = ExceptionLogger.CrashOnExceptionAsync(ConnectLoopAsync());
+            ExceptionLogger.CrashOnExceptionAsync(ConnectLoopAsync());
         }
 
         public ConnectionStatus ConnectionStatus

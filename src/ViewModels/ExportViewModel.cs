@@ -67,7 +67,7 @@ namespace DordeRo.ViewModels
                 Parent.IxdalinToolViewModel.Model.ToolStatus.DeviceVariant,
                 Parent.LanguageCode,
                 activeCycleData,
-                action => DialogProvider.RunOnUiThread(action, waitForCompletion: true));
+                action => DialogProvider.RunOnUiThread(action, block: true));
 
             try
             {
@@ -99,7 +99,7 @@ namespace DordeRo.ViewModels
                 serialNumber,
                 Parent.IxdalinToolViewModel.Model.ToolStatus.DeviceVariant,
                 Parent.LanguageCode,
-                action => DialogProvider.RunOnUiThread(action, waitForCompletion: true));
+                action => DialogProvider.RunOnUiThread(action, block: true));
 
             var w = new MultiExportCycleSelectionWindow(Parent, pdfExporter);
             w.ShowDialog();

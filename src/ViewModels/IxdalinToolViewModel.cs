@@ -81,25 +81,25 @@ namespace DordeRo.ViewModels
         public DateTime SelectedDate
         {
             get => _SelectedDate;
-            set => SetProperty(ref _SelectedDate, value, CoerceSelectedDate);
+            set => SetProperty(ref _SelectedDate, value, onChanged: CoerceSelectedDate);
         }
 
         public CounterViewModel SelectedCounter
         {
             get => _SelectedCounter;
-            set => SetProperty(ref _SelectedCounter, value, CoerceSelectedCounter);
+            set => SetProperty(ref _SelectedCounter, value, onChanged: CoerceSelectedCounter);
         }
 
         public DateTime DisplayDate
         {
             get => _DisplayDate;
-            set => SetProperty(ref _DisplayDate, value, CoerceDisplayDate);
+            set => SetProperty(ref _DisplayDate, value, onChanged: CoerceDisplayDate);
         }
 
         public CalendarMode CalenderMode
         {
             get => _CalenderMode;
-            set => SetProperty(ref _CalenderMode, value, CoerceDisplayDate);
+            set => SetProperty(ref _CalenderMode, value, onChanged: CoerceDisplayDate);
         }
 
         /// <summary>
