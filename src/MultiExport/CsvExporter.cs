@@ -136,7 +136,7 @@ namespace DordeRo.MultiExport
 				{
 					// One row per recorded point, in stored order. Time is in seconds and pressure
 					// in the unit named above.
-					sb.AppendCsvLine(point.Time.ToString(formatProvider), point.Pressure.ToString(formatProvider));
+					sb.AppendCsvLine(point.Time.ToString(formatProvider), (UsePsi ? BarPsiConverter.ConvertBarToPsi(point.Pressure) : point.Pressure).ToString(formatProvider));
 				}
 			}
 			return sb;
