@@ -159,7 +159,6 @@ int ResetHistoryIndex(void) { REQUIRE_CONNECTION(); return DLL_OK; }
 static int copy_text(char *buffer, uint32_t maxLength, const char *text)
 {
     REQUIRE_CONNECTION();
-    if (maxLength == 0) return DLL_ERR_PARAM;
     snprintf(buffer, maxLength, "%s", text);
     return DLL_OK;
 }
