@@ -9,7 +9,7 @@ namespace DordeRo.ToolInterface
 {
     /// <summary>
     /// Wrappers around the native tool DLL. Every call is serialized and followed by a fixed pause,
-    /// and any status other than NoError becomes an InterfaceDllException.
+    /// and any status other than DLL_OK becomes an InterfaceDllException.
     /// </summary>
     public static class InterfaceDll
     {

@@ -3,7 +3,7 @@ using System;
 namespace DordeRo.ToolInterface
 {
     /// <summary>
-    /// Thrown for any DLL status other than NoError, unless the caller ignores errors. The connect
+    /// Thrown for any DLL status other than DLL_OK, unless the caller ignores errors. The connect
     /// loop treats it as a lost connection.
     /// </summary>
     public class InterfaceDllException: Exception
