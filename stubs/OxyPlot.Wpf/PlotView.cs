@@ -40,12 +40,6 @@ namespace OxyPlot.Wpf
             Dispatcher.BeginInvoke(new System.Action(InvalidateVisual));
         }
 
-        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
-        {
-            base.OnRenderSizeChanged(sizeInfo);
-            InvalidateVisual();
-        }
-
         protected override void OnRender(DrawingContext drawingContext)
         {
             PlotModel? model = Model;
