@@ -60,7 +60,7 @@ static void parse_cycle(char *rest)
         c->multiplier[s] = token ? (uint8_t)atoi(token) : 0;
         token = strtok(NULL, " \t\r\n");
         c->denominator[s] = token ? (uint16_t)atoi(token) : 0;
-        while ((token = strtok(NULL, " \t\r\n")) && used < capacity && c->count[s] < 255) {
+        while ((token = strtok(NULL, " \t\r\n")) && used < capacity) {
             c->samples[used++] = (uint16_t)atoi(token);
             c->count[s]++;
         }
