@@ -22,10 +22,16 @@ namespace DordeRo.ViewModels
         /// run.
         /// </summary>
         private readonly AsyncAutoResetEvent updateEvent = new(set: false);
+        /// <summary>
+        /// Keeps a request from falling between the loop's pending check and its completion signal.
+        /// </summary>
+        private readonly object requestLock = new();
+        private readonly Action<Task> errorHandler;
 
         public UpdateTaskController(Func<Task> updateAction, Action<Task> errorHandler)
         {
             UpdateAction = updateAction;
+            this.errorHandler = errorHandler;
 
             // fire and forget
             _ = UpdateLoop().ContinueWith(errorHandler);
@@ -42,8 +48,11 @@ namespace DordeRo.ViewModels
         {
             // Reset comes before Set, so a waiter can't see completion from an earlier run as
             // covering this request.
-            completionEvent.Reset();
-            updateEvent.Set();
+            lock (requestLock)
+            {
+                completionEvent.Reset();
+                updateEvent.Set();
+            }
         }
 
         /// <summary>
@@ -67,11 +76,22 @@ namespace DordeRo.ViewModels
             {
                 await updateEvent.WaitAsync();
                 // Updates run one after another; a request made during this run triggers another
-                // pass.
-                await UpdateAction();
-                // It is set even when a newer request is already queued, so WaitForCompletion may
-                // return before that newer update has run.
-                completionEvent.Set();
+                // pass. A failed update goes to the error handler and the loop goes on.
+                Task update = UpdateAction();
+                try
+                {
+                    await update;
+                }
+                catch
+                {
+                    errorHandler(update);
+                }
+                // Completion waits while a newer request is queued, until that update has run.
+                lock (requestLock)
+                {
+                    if (!updateEvent.IsSet)
+                        completionEvent.Set();
+                }
             }
         }
 
