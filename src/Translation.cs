@@ -111,6 +111,7 @@ namespace DordeRo
             // For example, "de" loads translations\de.csv.
             string path = Path.Combine(TranslationFolder, languageCode + $".{EXTENSION}");
             HashSet<string> hashSet = new HashSet<string>();
+            translationDict.Clear();
 
             if (System.IO.File.Exists(path))
             {
@@ -129,8 +130,6 @@ namespace DordeRo
 
                     if (property == null)
                     {
-                        // Dictionary entries are not cleared here, so keys from a previously
-                        // loaded language stay when the new file lacks them.
                         translationDict[key] = value;
                         continue;
                     }

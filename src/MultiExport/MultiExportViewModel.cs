@@ -144,6 +144,7 @@ namespace DordeRo.MultiExport
 				}
 			}
 			isUpdatingSelectAll = false;
+			OkCommand.RaiseCanExecuteChanged();
 		}
 
 		private void ClearCycleViewModels()

@@ -95,12 +95,12 @@ namespace DordeRo.PdfExport
 			plotModel.CycleData = cycleData;
 			plotModel.UpdatePlotModel();
 
-			// Pixel size at 300 DPI. Height 1181 px is about 100 mm. On A4 (210 mm) the width is
-			// (210 - 50) * 300 / 25.4, about 1889 px.
+			// Pixel size at 300 DPI, the size of drawRect. Height 1181 px is about 100 mm. On A4
+			// (210 mm) the width is (210 - 60) * 300 / 25.4, about 1772 px.
 			var exporter = new PngExporter()
 			{
 				Height = 1181,
-				Width = (int)((page.Width.Millimeter - 50) * (300 / 25.4)), // DPI = 300
+				Width = (int)((page.Width.Millimeter - 60) * (300 / 25.4)), // DPI = 300
 				Resolution = 300
 			};
 			// The page has its own header, so the plot image carries no title.

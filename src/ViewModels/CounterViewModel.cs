@@ -16,7 +16,11 @@ namespace DordeRo.ViewModels
         /// </summary>
         public bool Equals(CounterViewModel other)
         {
-            return other.Counter == Counter;
+            return other != null && other.Counter == Counter;
         }
+
+        public override bool Equals(object obj) => Equals(obj as CounterViewModel);
+
+        public override int GetHashCode() => Counter.GetHashCode();
     }
 }

@@ -155,7 +155,7 @@ namespace DordeRo.ViewModels
             // dictionary must not be changed during one of the below operations, so lock the the update to it
             lock (_DatesWithData)
             {
-                if (dataLow.Timestamp > rangeStart)
+                if (dataLow.Timestamp >= rangeStart)
                 {
                     firstDate = dataLow.Timestamp.Date;
                     _DatesWithData[firstDate] = true;
@@ -166,7 +166,7 @@ namespace DordeRo.ViewModels
                     }
                 }
 
-                if (lastData.Timestamp > rangeStart)
+                if (lastData.Timestamp >= rangeStart)
                 {
                     lastDate = lastData.Timestamp.Date;
                     _DatesWithData[lastDate] = true;
