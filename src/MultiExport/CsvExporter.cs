@@ -93,12 +93,12 @@ namespace DordeRo.MultiExport
 				string temperatureUnit;
 				if (UseFahrenheit)
 				{
-					temperatureValue = (float)CelsiusFahrenheitConverter.ConvertCelsiusToFahrenheit(item.BoardTemperature);
+					temperatureValue = CelsiusFahrenheitConverter.ConvertCelsiusToFahrenheit(item.BoardTemperature);
 					temperatureUnit = "F";
 				}
 				else
 				{
-					temperatureValue = (float)item.BoardTemperature;
+					temperatureValue = item.BoardTemperature;
 					temperatureUnit = "C";
 				}
 				sb.AppendCsvLine("Temperature:", temperatureValue.ToString(formatProvider));
@@ -121,8 +121,8 @@ namespace DordeRo.MultiExport
 				}
 				else
 				{
-					targetPressure = (float)item.DesiredPressure;
-					maxPressure = (float)item.MaxPressure;
+					targetPressure = item.DesiredPressure;
+					maxPressure = item.MaxPressure;
 					pressureUnit = "bar";
 				}
 				sb.AppendCsvLine("Pressure unit:", pressureUnit);

@@ -54,7 +54,7 @@ namespace DordeRo.PdfExport
             // on how many sections follow.
             DrawSeparator(page.Height - XUnit.FromMillimeter(CONTENT_MARGIN_MM));
 
-            var font = GetFont(10);
+            var font = GetFont(DEFAULT_FONT_SIZE);
             var point = new XPoint(
                 (page.Width - XUnit.FromMillimeter(CONTENT_MARGIN_MM)).Point,
                 (page.Height - XUnit.FromMillimeter(CONTENT_MARGIN_MM)).Point
@@ -131,7 +131,7 @@ namespace DordeRo.PdfExport
         {
             var width = GetTextContentWidth();
             var lineHeight = GetLineHeight();
-            var font = GetFont(10, bold: true);
+            var font = GetFont(DEFAULT_FONT_SIZE, bold: true);
 
             // The headline is placed from top alone because cycleTop is still zero at this point;
             // the line advances cycleTop afterwards.

@@ -104,7 +104,7 @@ namespace DordeRo.PdfExport
             {
                 var width = 60.0;
                 // Keeps the logo's aspect ratio at a fixed width of 60 mm.
-                var height = (60.0 / image.PointWidth) * image.PointHeight;
+                var height = (width / image.PointWidth) * image.PointHeight;
                 var drawWidth = XUnit.FromMillimeter(width);
                 var drawHeight = XUnit.FromMillimeter(height);
                 var paddingTop = XUnit.FromMillimeter(12.5);

@@ -120,7 +120,7 @@ namespace DordeRo.PdfExport
 
 		protected void DrawContentBorder()
 		{
-			var padding = XUnit.FromMillimeter(25);
+			var padding = XUnit.FromMillimeter(CONTENT_MARGIN_MM);
 			var thickness = XUnit.FromMillimeter(0.5);
 			var drawRect = XRect.FromLTRB(padding.Point, top.Point, (page.Width - padding).Point, (page.Height - padding).Point);
 			// The pen stroke is centred on the rectangle edge. Shrinking by half the thickness
@@ -132,7 +132,7 @@ namespace DordeRo.PdfExport
 
 		protected void DrawSerialNumberAndDate()
 		{
-			var keyFont = GetFont(10, true);
+			var keyFont = GetFont(DEFAULT_FONT_SIZE, true);
 			var posY = top + XUnit.FromMillimeter(8);
 
 			var posOrderNr = new XPoint(XUnit.FromMillimeter(28).Point, posY.Point);
@@ -151,7 +151,7 @@ namespace DordeRo.PdfExport
 		/// </summary>
 		protected void DrawKeyValue(string key, string value)
 		{
-			var valueFont = GetFont(10, false);
+			var valueFont = GetFont(DEFAULT_FONT_SIZE, false);
 			var spacingX = XUnit.FromMillimeter(28);
 			var tableOffsetX = spacingX + XUnit.FromMillimeter(70);
 			var posY = top + XUnit.FromMillimeter(8);
@@ -163,7 +163,7 @@ namespace DordeRo.PdfExport
 
 		protected void DrawHeadline(string text)
 		{
-			var font = GetFont(10, true);
+			var font = GetFont(DEFAULT_FONT_SIZE, true);
 			var spacingX = XUnit.FromMillimeter(28);
 			var posY = top + XUnit.FromMillimeter(8);
 			gfx.DrawString(text, font, XBrushes.Black, spacingX.Point, posY.Point);

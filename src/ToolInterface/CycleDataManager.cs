@@ -80,7 +80,7 @@ namespace DordeRo.ToolInterface
         private async Task<CycleData> RetrieveCycleDataAsync(uint index)
         {
             var buffer = new byte[InterfaceDll.HISTORY_ENTRY_BUFFER_SIZE];
-            await InterfaceDll.GetHistoryRecordByCycleIdxAsync(index, buffer, (uint)InterfaceDll.HISTORY_ENTRY_TIMEOUT);
+            await InterfaceDll.GetHistoryRecordByCycleIdxAsync(index, buffer, InterfaceDll.HISTORY_ENTRY_TIMEOUT);
             return new CycleData(buffer, index);
         }
         private async Task<DateInformation> RetrieveDateInformationAsync(DateTime date)
@@ -92,7 +92,7 @@ namespace DordeRo.ToolInterface
             var startUnixTimestamp = startTimestamp.ToUnixTimeSeconds();
             startTimestamp = startTimestamp.AddDays(1);
             var endUnixTimestamp = startTimestamp.ToUnixTimeSeconds();
-            (uint indexLow, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)startUnixTimestamp, (uint)endUnixTimestamp, (uint)InterfaceDll.HISTORY_ENTRY_TIMEOUT);
+            (uint indexLow, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)startUnixTimestamp, (uint)endUnixTimestamp, InterfaceDll.HISTORY_ENTRY_TIMEOUT);
             return new DateInformation(date, indexLow, indexHigh);
         }
         private readonly Dictionary<DateTime, DateInformation> dateDict = new Dictionary<DateTime, DateInformation>();

@@ -140,7 +140,7 @@ namespace DordeRo.ViewModels
             DateTime firstDate = DateTime.MinValue;
             DateTime lastDate = DateTime.MaxValue;
 
-            (uint low, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)new DateTimeOffset(rangeStart).ToUnixTimeSeconds(), (uint)new DateTimeOffset(rangeEnd).ToUnixTimeSeconds(), 3000);
+            (uint low, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)new DateTimeOffset(rangeStart).ToUnixTimeSeconds(), (uint)new DateTimeOffset(rangeEnd).ToUnixTimeSeconds(), InterfaceDll.HISTORY_ENTRY_TIMEOUT);
 
             // The index range is half-open, so equal bounds mean no cycles, and the newest cycle
             // is indexHigh - 1.
