@@ -110,7 +110,7 @@ namespace DordeRo
         {
             // For example, "de" loads translations\de.csv.
             string path = Path.Combine(TranslationFolder, languageCode + $".{EXTENSION}");
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> translatedProperties = new HashSet<string>();
             translationDict.Clear();
 
             if (System.IO.File.Exists(path))
@@ -135,7 +135,7 @@ namespace DordeRo
                     }
 
                     property.SetValue(this, value);
-                    hashSet.Add(key);
+                    translatedProperties.Add(key);
                 }
             }
 
@@ -144,7 +144,7 @@ namespace DordeRo
             // bound text refreshes.
             foreach (var propertyInfo in typeof(Translation).GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (!hashSet.Contains(propertyInfo.Name))
+                if (!translatedProperties.Contains(propertyInfo.Name))
                 {
                     propertyInfo.SetValue(this, $"$({propertyInfo.Name})");
                 }

@@ -219,7 +219,7 @@ namespace DordeRo.MultiExport
 			// IndexHigh is exclusive. IndexLow 10 and IndexHigh 15 give cycles 10 to 14, and
 			// SelectionMax becomes 14.
 			var count = dateInfo.IndexHigh - dateInfo.IndexLow;
-			var newCycleDataEnumerable = Enumerable.Range((int)dateInfo.IndexLow, (int)count).Select(i => new CycleViewModel((uint)i));
+			var newCycleViewModels = Enumerable.Range((int)dateInfo.IndexLow, (int)count).Select(i => new CycleViewModel((uint)i));
 			SelectionMin = (int)dateInfo.IndexLow;
 			SelectionMax = (int)dateInfo.IndexHigh - 1;
 			SelectionLow = SelectionMin;
@@ -230,7 +230,7 @@ namespace DordeRo.MultiExport
 				// The monitor lock is re-entrant, so the lock inside ClearCycleViewModels does not
 				// block here.
 				ClearCycleViewModels();
-				_CycleViewModels.AddRange(newCycleDataEnumerable, NotifyCollectionChangedAction.Reset);
+				_CycleViewModels.AddRange(newCycleViewModels, NotifyCollectionChangedAction.Reset);
 				foreach (var vm in _CycleViewModels)
 				{
 					vm.PropertyChanged += CycleViewModelPropertyChanged;
@@ -265,7 +265,7 @@ namespace DordeRo.MultiExport
 			var tokenSource = new CancellationTokenSource();
 			// Reading starts before the save dialog opens, so data loads while the user picks a
 			// path.
-			var getCycleDatatask = Task.Run(() => GetCycleDataAsync(tokenSource.Token));
+			var getCycleDataTask = Task.Run(() => GetCycleDataAsync(tokenSource.Token));
          var path = DialogProvider.ShowFileSaveDialog(Exporter.GetFilter(), Translation.Instance.MultiReport,
 				string.Format("Report_{0:yyyy-MM-dd}", DateTime.Now));
          if (path == null)
@@ -278,7 +278,7 @@ namespace DordeRo.MultiExport
 			List<CycleData> cycleData;
 			try
 			{
-				cycleData = await getCycleDatatask;
+				cycleData = await getCycleDataTask;
 			}
 			catch (OperationCanceledException)
 			{

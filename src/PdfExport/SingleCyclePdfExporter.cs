@@ -135,8 +135,8 @@ namespace DordeRo.PdfExport
 			var keyFont = GetFont(DEFAULT_FONT_SIZE, true);
 			var posY = top + XUnit.FromMillimeter(8);
 
-			var posOrderNr = new XPoint(XUnit.FromMillimeter(28).Point, posY.Point);
-			gfx.DrawString(Translation.Instance.SerialNumber + ": " + SerialNumber, keyFont, XBrushes.Black, posOrderNr);
+			var posSerialNumber = new XPoint(XUnit.FromMillimeter(28).Point, posY.Point);
+			gfx.DrawString(Translation.Instance.SerialNumber + ": " + SerialNumber, keyFont, XBrushes.Black, posSerialNumber);
 
 			// The date starts at the horizontal centre of the page.
 			var posDate = new XPoint(page.Width.Point / 2, posY.Point);

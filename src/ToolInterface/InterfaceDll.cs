@@ -114,7 +114,7 @@ namespace DordeRo.ToolInterface
         
         [DllImport(DLL_NAME, CallingConvention = CALLING_CONVENTION)]
         private static extern E_DLL_STATUS GetPressureDeviationL(out float pressureDeviationL);
-        /// <returns>Bar</returns>
+        /// <returns>Percent of the desired pressure</returns>
         public static async Task<float> GetPressureDeviationLAsync()
         {
             float ret = 0;
@@ -125,7 +125,7 @@ namespace DordeRo.ToolInterface
 
         [DllImport(DLL_NAME, CallingConvention = CALLING_CONVENTION)]
         private static extern E_DLL_STATUS GetPressureDeviationH(out float pressureDeviationH);
-        /// <returns>Bar</returns>
+        /// <returns>Percent of the desired pressure</returns>
         public static async Task<float> GetPressureDeviationHAsync()
         {
             float ret = 0;
@@ -152,7 +152,7 @@ namespace DordeRo.ToolInterface
 
 
         [DllImport(DLL_NAME, CallingConvention = CALLING_CONVENTION)]
-        private static extern E_DLL_STATUS GetServiceCounter(out uint serviceLimit);
+        private static extern E_DLL_STATUS GetServiceCounter(out uint serviceCounter);
         public static async Task<uint> GetServiceCounterAsync()
         {
             uint ret = 0;
@@ -179,8 +179,8 @@ namespace DordeRo.ToolInterface
 
         [DllImport(DLL_NAME, CallingConvention = CALLING_CONVENTION)]
         private static extern E_DLL_STATUS GetFwVersion(StringBuilder version, uint maxLength);
-        public static async Task GetFwVersionAsync(StringBuilder serialNumber, uint maxLength) =>
-            await DoDllFunctionAsync(() => GetFwVersion(serialNumber, maxLength));
+        public static async Task GetFwVersionAsync(StringBuilder version, uint maxLength) =>
+            await DoDllFunctionAsync(() => GetFwVersion(version, maxLength));
 
 
         [DllImport(DLL_NAME, CallingConvention = CALLING_CONVENTION)]

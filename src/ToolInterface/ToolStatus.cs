@@ -94,8 +94,7 @@ namespace DordeRo.ToolInterface
             // The tool reports running time in whole seconds.
             TotalRunningTime = TimeSpan.FromSeconds(totalRunningTime);
 
-            var totalCycleCount = await InterfaceDll.GetProcessCounterAsync();
-            TotalCycleCount = totalCycleCount;
+            TotalCycleCount = await InterfaceDll.GetProcessCounterAsync();
 
             var timestamp = await InterfaceDll.GetDateAsync();
             // The tool clock is read as Unix seconds and shown in the PC's local time zone.

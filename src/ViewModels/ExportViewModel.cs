@@ -107,12 +107,12 @@ namespace DordeRo.ViewModels
 
         private void ExportCsv()
         {
-            var utf8Exporter = new CsvExporter(
+            var csvExporter = new CsvExporter(
                 Parent.SettingsViewModel.IsFahrenheitEnabled,
                 Parent.SettingsViewModel.IsPsiEnabled
                 );
 
-            var w = new MultiExportCycleSelectionWindow(Parent, utf8Exporter);
+            var w = new MultiExportCycleSelectionWindow(Parent, csvExporter);
             w.ShowDialog();
         }
     }

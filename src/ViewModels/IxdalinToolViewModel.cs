@@ -140,16 +140,16 @@ namespace DordeRo.ViewModels
             DateTime firstDate = DateTime.MinValue;
             DateTime lastDate = DateTime.MaxValue;
 
-            (uint low, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)new DateTimeOffset(rangeStart).ToUnixTimeSeconds(), (uint)new DateTimeOffset(rangeEnd).ToUnixTimeSeconds(), InterfaceDll.HISTORY_ENTRY_TIMEOUT);
+            (uint indexLow, uint indexHigh) = await InterfaceDll.GetHistoryRangeAsync((uint)new DateTimeOffset(rangeStart).ToUnixTimeSeconds(), (uint)new DateTimeOffset(rangeEnd).ToUnixTimeSeconds(), InterfaceDll.HISTORY_ENTRY_TIMEOUT);
 
             // The index range is half-open, so equal bounds mean no cycles, and the newest cycle
             // is indexHigh - 1.
-            if (low == indexHigh)
+            if (indexLow == indexHigh)
             {
                 return (DateTime.MaxValue, DateTime.MinValue);
             }
 
-            CycleData dataLow = await Model.CycleDataManager.GetCycleDataAsync(low);
+            CycleData dataLow = await Model.CycleDataManager.GetCycleDataAsync(indexLow);
             CycleData lastData = await Model.CycleDataManager.GetCycleDataAsync(indexHigh - 1);
 
             // dictionary must not be changed during one of the below operations, so lock the the update to it
