@@ -162,7 +162,7 @@ namespace DordeRo.ViewModels
             {
                 float p = point.Pressure;
                 // Same bar-to-psi factor as the axis scaling; 100 bar plots as about 1450.4 psi.
-                if (UsePsi) p *= Converters.BarPsiConverter.CONVERSION_FACTOR;
+                if (UsePsi) p = Converters.BarPsiConverter.ConvertBarToPsi(p);
 
                 var dataPoint = new DataPoint(point.Time, p);
                 series.Points.Add(dataPoint);
